@@ -32,6 +32,7 @@ public class DataDownloader {
 	}
 
 	private static IEnumerator DownloadLanguage(string language = "fr") {
+		noError = true;
 		LoadingManager.SetInfo("Chargements des langues (" + language + ")");
 
 
