@@ -58,6 +58,8 @@ public static class Player
             }
             Show();
         }
+        // fin de l'entrée : l'application se ferme
+        EngineLoop.Quit();
     }
 
     // des images au rythme de l'affichage (Time.deltaTime), pour laisser finir les fils et les téléchargements
