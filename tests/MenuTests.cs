@@ -11,14 +11,8 @@ using Xunit;
 /*
  * Données, styles et menus départementaux, depuis le démarrage du programme sur un flux écrit par le test
  */
-public class MenuTests : IDisposable
+public class MenuTests
 {
-    public void Dispose()
-    {
-        Screen.width = 1920;
-        Screen.height = 1080;
-    }
-
     // noeud pId : pCounts[0] enfants (pId_0, pId_1...), qui ont chacun pCounts[1] enfants...
     static string Node(string pId, params int[] pCounts)
     {
@@ -32,12 +26,10 @@ public class MenuTests : IDisposable
         return "{\"" + pRoot + "\":" + Node(pRoot, pCounts) + "}";
     }
 
-    // thème de base, config (Departemental, sans terrain ni téléchargement), fichiers du flux ; démarrage jusqu'au menu d'accueil
+    // thème de base, config (Departemental, résolution, retour à l'accueil après 2 s, sans terrain ni téléchargement), fichiers du flux ; démarrage jusqu'au menu d'accueil
     static DepartementalMenuManager Start(int pWidth, int pHeight, params string[] pFeedFiles)
     {
         string lStreaming = TestEnv.Reset();
-        Screen.width = pWidth;
-        Screen.height = pHeight;
         string lTheme = Path.Combine(lStreaming, "themes", "base");
         Directory.CreateDirectory(lTheme);
         foreach (string lFile in Directory.GetFiles(Path.Combine(Application.dataPath, "StreamingAssets", "themes", "base")))
@@ -45,7 +37,8 @@ public class MenuTests : IDisposable
             File.Copy(lFile, Path.Combine(lTheme, Path.GetFileName(lFile)));
         }
         string lConfig = Path.Combine(lStreaming, "config", "config.json");
-        File.WriteAllText(lConfig, "{\"template\":\"Departemental\",\"theme\":\"base\",\"data_urls_fr\":[],\"WorldModule\":false,\"ZoneModule\":false}");
+        File.WriteAllText(lConfig, "{\"template\":\"Departemental\",\"theme\":\"base\",\"data_urls_fr\":[],\"WorldModule\":false,\"ZoneModule\":false,"
+            + "\"timeout\":2,\"screenResolution\":\"(" + pWidth + "," + pHeight + ")\"}");
         Config.ChangeConfiguration(lConfig);
         Directory.CreateDirectory(Path.Combine(lStreaming, "json-fr"));
         for (int i = 0; i < pFeedFiles.Length; i++)
@@ -137,7 +130,7 @@ public class MenuTests : IDisposable
     [Fact]
     public void ListOfFourHasSquareCellsInThreeColumnsAtScreenScale()
     {
-        // écran de 960 de large : échelle 0.5, panneau de 500
+        // résolution de la configuration, 960 de large : échelle 0.5, panneau de 500
         DepartementalMenuManager lMgr = Start(960, 540, Feed("dpt_offices", 1, 4));
         lMgr.NavigateTo("dpt_offices_0");
         EngineLoop.RunFrames(20);
@@ -145,6 +138,23 @@ public class MenuTests : IDisposable
         Assert.Equal(500, Menu(lMgr).rect.width);
         AssertGrid(Items(lContent), new Vector2(144, 144), 24, 0, 178, 0, 332, 0, 24, -154);
         Assert.Equal(new Vector2(500, 540), lContent.rect.size);
+    }
+
+    [Fact]
+    public void OpenListGoesBackHomeAfterTheTimeoutButHomeStays()
+    {
+        DepartementalMenuManager lMgr = Start(1920, 1080, Feed("dpt_offices", 1, 2));
+        IMenu<InfosEnum, InfosEnum> lHome = lMgr.CurrentMenu;
+        EngineLoop.RunFrames(90);
+        Assert.Same(lHome, lMgr.CurrentMenu);
+
+        // 2 s à 30 images par seconde : 60 images après le tap
+        Tap(Items(Menu(lMgr).Find("GridButton"))[0]);
+        EngineLoop.RunFrames(35);
+        Assert.IsType<DptMenuList>(lMgr.CurrentMenu);
+        EngineLoop.RunFrames(10);
+        Assert.IsType<DptFirstMenuSelection>(lMgr.CurrentMenu);
+        Assert.Equal("dpt_offices_0", Items(Menu(lMgr).Find("GridButton"))[0].name);
     }
 
     [Fact]

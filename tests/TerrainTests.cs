@@ -74,7 +74,7 @@ public class TerrainTests
                 + "realworld_visible_ymax = 6590000\nfullpyramid_topleft_realworld_xcoord = 500000\nfullpyramid_topleft_realworld_ycoord = 6855000\n");
         File.WriteAllText(Path.Combine(mDir, "config/terrainData.txt"), ("mnt_data_path = T/mnt\nrgb_data_path = T/rgb\ntag_data_path = T/tag\nmnt_nodata_file_path = T/nodata_mnt.bin\n"
             + "rgb_nodata_file_path = T/nodata_rgb.dds\nminmax_file_path = T/minmax.txt\nboundaries_file_path = T/boundaries.txt\ndetail = 3\nfinest_LOD_range[1-4] = 2\n" + pTerrainData).Replace("T/", lT + "/").Replace("DIR/", mDir + "/"));
-        File.WriteAllText(Path.Combine(mDir, "config/config.json"), "{\"data_urls_fr\":[],\"template\":\"Komura\",\"nearPlane\":0.3,\"farPlane\":5000,\"povDistance\":800,\"maxAltitudeAboveTerrain\":3000,"
+        File.WriteAllText(Path.Combine(mDir, "config/config.json"), "{\"data_urls_fr\":[],\"template\":\"Komura\",\"screenResolution\":\"(1920,1080)\",\"nearPlane\":0.3,\"farPlane\":5000,\"povDistance\":800,\"maxAltitudeAboveTerrain\":3000,"
             + "\"offset\":[600000,6700000],\"terrain_limits\":[-100,-200,300,400],\"cam_limit\":[[[760000,6480000],[880000,6590000]]]}");
         typeof(Config.Terrain).GetField("isInit", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
         Config.ChangeConfiguration(Path.Combine(mDir, "config/config.json"));

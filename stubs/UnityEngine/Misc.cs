@@ -20,6 +20,13 @@ namespace UnityEngine
     {
         public static int width { get; set; } = 1920;
         public static int height { get; set; } = 1080;
+
+        // Pas de fenêtre : seules les dimensions changent
+        public static void SetResolution(int width, int height, bool fullscreen)
+        {
+            Screen.width = width;
+            Screen.height = height;
+        }
     }
 
     public static class Time

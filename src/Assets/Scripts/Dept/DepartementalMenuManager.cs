@@ -33,6 +33,8 @@ public class DepartementalMenuManager : MonoBehaviour
     public IMenu<InfosEnum, InfosEnum> CurrentMenu { get; private set; }
 
     RectTransform mPanel;
+    // Heure (Time.time) du dernier menu ouvert hors de l'accueil ; négative à l'accueil, qui n'expire pas
+    float mLastOpenTime = -1;
 
     void Awake()
     {
@@ -53,6 +55,15 @@ public class DepartementalMenuManager : MonoBehaviour
         lTrash.transform.SetParent(lRoot);
         lTrash.SetActive(false);
         Trash = lTrash.transform;
+    }
+
+    // Retour à l'accueil après Config.Other.Timeout secondes sans menu ouvert
+    void Update()
+    {
+        if (mLastOpenTime >= 0 && Time.time - mLastOpenTime >= Config.Other.Timeout)
+        {
+            OpenHome(Config.Other.Template);
+        }
     }
 
     /*
@@ -97,6 +108,7 @@ public class DepartementalMenuManager : MonoBehaviour
             StartCoroutine(CurrentMenu.OnClose());
         }
         CurrentMenu = lMenu;
+        mLastOpenTime = pNode == null ? -1 : Time.time;
         StartCoroutine(lMenu.OnOpen());
     }
 }

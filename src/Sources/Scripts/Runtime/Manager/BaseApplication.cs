@@ -47,6 +47,9 @@ public class BaseApplication : MonoBehaviour
     void Awake()
     {
         mInstance = this;
+        // résolution forcée par la configuration, avant la mise en page des menus
+        Vector2Int lResolution = Config.Other.ScreenResolution;
+        Screen.SetResolution(lResolution.x, lResolution.y, true);
         MenuMgr = new GameObject("MenuManager").AddComponent<DepartementalMenuManager>();
         CameraMgr = new GameObject("CameraManager").AddComponent<CameraManager>();
 
