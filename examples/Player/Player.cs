@@ -84,7 +84,7 @@ public static class Player
         return lChild == null ? null : lChild.gameObject;
     }
 
-    // ce qui est à l'écran : les objets d'interface actifs, leurs textes, et les tuiles de terrain affichées
+    // ce qui est à l'écran : les objets d'interface actifs, leurs textes, et les tuiles de terrain affichées (dont celles qui ont leurs données)
     static void Show()
     {
         Console.WriteLine("--- écran ---");
@@ -94,14 +94,22 @@ public static class Player
         }
         WorldModule lWorld;
         int lTiles = 0;
+        int lWithData = 0;
+        MaterialPropertyBlock lBlock = new MaterialPropertyBlock();
         if (BaseApplication.GetModule(out lWorld))
         {
             foreach (Transform lTile in lWorld.transform)
             {
-                lTiles += lTile.gameObject.activeInHierarchy && lTile.gameObject.layer == 8 ? 1 : 0;
+                if (lTile.gameObject.activeInHierarchy && lTile.gameObject.layer == 8)
+                {
+                    lTiles++;
+                    // la case 0 des tableaux de textures est la tuile sans données
+                    lTile.GetComponent<MeshRenderer>().GetPropertyBlock(lBlock);
+                    lWithData += lBlock.GetFloat("_TexArrayIdx") > 0 ? 1 : 0;
+                }
             }
         }
-        Console.WriteLine("tuiles de terrain : " + lTiles);
+        Console.WriteLine("tuiles de terrain : " + lTiles + " (" + lWithData + " avec données)");
     }
 
     static void Show(Transform pTr, string pPath)
