@@ -1,13 +1,16 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using Microsoft.Win32;
 using UnityEngine;
 using Xunit;
 
 /*
  * Configuration : config.json (getters, défauts, erreurs) et terrainData.txt, en culture fr-FR
+ * (les nombres décimaux aussi dans une culture au point décimal)
  */
 public class ConfigTests : IDisposable
 {
@@ -119,9 +122,13 @@ public class ConfigTests : IDisposable
     {
         Load(pValue == null ? "{}" : "{\"snowGradientLength\": " + pValue + ", \"snowHeightThreshold\": " + pValue
             + ", \"snowDarkness\": " + pValue + "}");
-        Assert.Equal(pExpected, Config.Terrain.GetSnowGradientLength());
-        Assert.Equal(pExpected, Config.Terrain.GetSnowHeightThreshold());
-        Assert.Equal(pExpected, Config.Terrain.GetSnowDarkness());
+        foreach (string lCulture in new[] { "fr-FR", "en-US" })
+        {
+            Thread.CurrentThread.CurrentCulture = new CultureInfo(lCulture);
+            Assert.Equal(pExpected, Config.Terrain.GetSnowGradientLength());
+            Assert.Equal(pExpected, Config.Terrain.GetSnowHeightThreshold());
+            Assert.Equal(pExpected, Config.Terrain.GetSnowDarkness());
+        }
     }
 
     [Fact]
@@ -149,6 +156,8 @@ public class ConfigTests : IDisposable
         Assert.Equal(new[] { 0.5f, 8000.5f, 150, 2500 }, new[] { Config.Camera.NearPlane, Config.Camera.FarPlane,
             Config.Camera.MinAltAboveTerrain, Config.Camera.MaxAltAboveTerrain });
         Assert.Equal(new Vector3(pX, pY, pZ), Config.Camera.InitialRotation);
+        Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+        Assert.Equal(new[] { 0.5f, 8000.5f }, new[] { Config.Camera.NearPlane, Config.Camera.FarPlane });
     }
 
     [Fact]

@@ -1,6 +1,7 @@
 using SimpleJSON;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -114,7 +115,7 @@ public static class Config {
             if (prop == null) return null;
             if(prop.Value == null){ Debug.LogError("snowGradientLength node in config.json has a null Value => using shader default value..."); return null; }
             float v;
-            if(float.TryParse(prop.Value.Replace(".",","), out v)){
+            if(float.TryParse(prop.Value.Replace(".", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator), out v)){
                 return v;                
             } else {
                 Debug.LogError("fields snowGradientLength in config.json was not successfully parsed => using shader default value..."); return null;
@@ -128,7 +129,7 @@ public static class Config {
             if(prop.Value == null){ Debug.LogError("snowHeightThreshold node in config.json has a null Value => using shader default value..."); return null; }
 
             float v;
-            if(float.TryParse(prop.Value.Replace(".",","), out v)){
+            if(float.TryParse(prop.Value.Replace(".", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator), out v)){
                 return v;                
             } else {
                 Debug.LogError("fields snowHeightThreshold in config.json was not successfully parsed => using shader default value..."); return null;
@@ -140,7 +141,7 @@ public static class Config {
             if (prop == null) return null;
             if(prop.Value == null){ Debug.LogError("snowDarkness node in config.json has a null Value => using shader default value..."); return null; }
             float v;
-            if(float.TryParse(prop.Value.Replace(".",","), out v)){
+            if(float.TryParse(prop.Value.Replace(".", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator), out v)){
                 return v;                
             } else {
                 Debug.LogError("fields snowDarkness in config.json was not successfully parsed => using shader default value..."); return null;
@@ -172,7 +173,7 @@ public static class Config {
         {
             List<string> urls = new List<string>();
             JSONNode s = Config.GetValue(ConfigInfos.flux_urls, language);
-            for (int i = 0; i < s.Count; i++)
+            for (int i = 0; s != null && i < s.Count; i++)
             {
                 urls.Add(s[i].Value);
             }
@@ -226,7 +227,7 @@ public static class Config {
             get
             {
                 return float.Parse(Config.GetValue(
-                  ConfigInfos.camera_far).Value.Replace(".", ","));
+                  ConfigInfos.camera_far).Value.Replace(".", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator));
             }
         }
 
@@ -235,7 +236,7 @@ public static class Config {
             get
             {
                 return float.Parse(Config.GetValue(
-                  ConfigInfos.camera_near).Value.Replace(".", ","));
+                  ConfigInfos.camera_near).Value.Replace(".", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator));
             }
         }
 
@@ -531,7 +532,7 @@ public static class Config {
         {
             RegistryKey registryForDemo = registryKey.OpenSubKey(
               @"Software\Evlarel\Kelmis", false);
-            string lStr = registryForDemo.GetValue("IsDemo").ToString();
+            string lStr = registryForDemo.GetValue("IsDemo")?.ToString();
             registryForDemo.Close();
             result = (lStr == "1");
         }
