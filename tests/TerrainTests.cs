@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -32,13 +34,14 @@ public class TerrainTests
             .SelectMany(a => BitConverter.GetBytes((ushort)(pSide == 67 ? (a + 1000) * 6 : a + 1000))).ToArray());
     }
 
-    // DDS DXT1 4x4 : en-tête de 128 octets et un bloc
-    static void Dds(string pPath)
+    // DDS DXT1 4x4 : en-tête de 128 octets et un bloc (dernier octet pPixel)
+    static void Dds(string pPath, byte pPixel = 0)
     {
         byte[] lDds = new byte[136];
         Encoding.ASCII.GetBytes("DDS ").CopyTo(lDds, 0);
         Encoding.ASCII.GetBytes("DXT1").CopyTo(lDds, 84);
         lDds[12] = lDds[16] = 4;
+        lDds[135] = pPixel;
         File.WriteAllBytes(pPath, lDds);
     }
 
@@ -65,7 +68,7 @@ public class TerrainTests
         {
             int lAlt = int.Parse(lNode[3]);
             Mnt(Path.Combine(lT, "mnt", lNode[0] + ".bin"), pSide, lAlt, lAlt >= 1000 ? 1 : 0);
-            Dds(Path.Combine(lT, "rgb", lNode[0] + ".dds"));
+            Dds(Path.Combine(lT, "rgb", lNode[0] + ".dds"), 1);
         }
         Mnt(Path.Combine(lT, "nodata_mnt.bin"), pSide, 0);
         Dds(Path.Combine(lT, "nodata_rgb.dds"));
@@ -139,12 +142,17 @@ public class TerrainTests
         Assert.Equal(new Vector3(10, 0, 10), lTiles[5].GetComponent<BoxCollider>().size);
 
         // le flux continue ; les écouteurs n'entendent que les changements, les cases libérées sont reprises
+        // ("0", sans image rgb, montre dans sa case l'image sans données, pas celle de la tuile d'avant)
+        File.Delete(Path.Combine(mDir, "terrain/rgb/0.dds"));
         Listener lListener = new Listener();
         mWorld.RegisterForActiveTilesNotification(lListener);
         View(new Vector3(0, 5000, 0), new Vector3(30, 0, 0));
         Assert.Equal(new[] { "0" }, Shown().Select(t => t.name));
         Assert.Equal(new[] { "0" }, lListener.sets.Single());
         Assert.Contains(Slot(Shown()[0]), lSlots.Where(x => x > 0));
+        IDictionary lRgb = (IDictionary)typeof(Texture2DArray).GetField("mElements", BindingFlags.NonPublic | BindingFlags.Instance)
+            .GetValue(mWorld.m_SummerMat.GetTexture("_MainTex"));
+        Assert.Equal(new byte[8], lRgb[(int)Slot(Shown()[0]) * 32]);
         View(new Vector3(2000, 1500, 2000), new Vector3(30, 0, 0));
         Assert.Equal(2, lListener.sets.Count);
         Assert.Equal(300 / 128f, mWorld.GetTerrainAltitudeUnder(new Vector3(600, 0, 1900)));
@@ -213,14 +221,17 @@ public class TerrainTests
         Assert.Equal(0f, mWorld.VerticalProjectPositionsOnTerrain(NoMnt).y);
     }
 
-    [Fact]
-    public void ForestAndWaterConfigFilesReachTheMaterials()
+    [Theory]
+    [InlineData("fr-FR")]
+    [InlineData("en-US")]
+    public void ForestAndWaterConfigFilesReachTheMaterials(string pCulture)
     {
         // forêt : image 2x2, eau : image 4x4 (celles du thème)
         Start(67, true, "forestFilePath = DIR/themes/base/WorldModule_tree_summer.png\nforestConfigPath = DIR/forest.txt\n"
             + "waterFilePath = DIR/themes/base/WorldModule_tree_winter.png\nwaterConfigPath = DIR/water.txt\n", 0);
         File.WriteAllText(Path.Combine(mDir, "forest.txt"), "forest_scale_x = 2.5\ntesselation = 3.5\n");
         File.WriteAllText(Path.Combine(mDir, "water.txt"), "scale_x = 4\noffset_y = 0.5\n_WaveCenterAX = 0.25\n_SeaDepth = 0.5\n_SeaColor = #FF0000\n_NoWave = 1\n");
+        Thread.CurrentThread.CurrentCulture = new CultureInfo(pCulture);
         Frames(30);
         Assert.Equal("patch64_10b_2planes", mWorld.patch.name);
         foreach (Material lMat in new[] { mWorld.m_SummerMat, mWorld.m_WinterMat })

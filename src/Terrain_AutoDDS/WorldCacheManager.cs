@@ -47,6 +47,9 @@ namespace Terrain_AutoDDS
         private string mMntPath;
         private string mRgbPath;
         private string mTagPath;
+        // images mises dans la case d'une tuile dont le fichier rgb ou tag manque : celles de la case 0
+        private byte[] mRgbNodata;
+        private byte[] mTagNodata;
         private Stack<int> mFreeSlots = new Stack<int>();
         private List<string> mRequested = new List<string>();
         private Queue<string> mRequestQueue = new Queue<string>();
@@ -73,11 +76,13 @@ namespace Terrain_AutoDDS
                 heightmapTextureArray.SetPixelData(File.ReadAllBytes(pMntNodataPath), 0, 0);
 
             rgbTextureArray = DdsTextureArray(File.Exists(pRgbNodataPath) ? pRgbNodataPath : FirstFile(pRgbPath));
+            mRgbNodata = File.Exists(pRgbNodataPath) ? File.ReadAllBytes(pRgbNodataPath) : EmptyDds(FirstFile(pRgbPath));
             if (rgbTextureArray != null && File.Exists(pRgbNodataPath))
-                rgbTextureArray.SetPixelData(File.ReadAllBytes(pRgbNodataPath), 0, 0, DDS_HEADER_SIZE);
+                rgbTextureArray.SetPixelData(mRgbNodata, 0, 0, DDS_HEADER_SIZE);
 
             // pas de fichier nodata pour les tags : la case 0 reste vide (aucune classe)
             tagTextureArray = DdsTextureArray(FirstFile(pTagPath));
+            mTagNodata = EmptyDds(FirstFile(pTagPath));
 
             for (int i = POOL_SIZE - 1; i > 0; i--)
                 mFreeSlots.Push(i);
@@ -86,6 +91,14 @@ namespace Terrain_AutoDDS
         private static string FirstFile(string pDir)
         {
             return Directory.Exists(pDir) ? Directory.EnumerateFiles(pDir).FirstOrDefault() : null;
+        }
+
+        /*
+         * Image DDS vide (en-tête et pixels à zéro) de la taille du fichier pSample
+         */
+        private static byte[] EmptyDds(string pSample)
+        {
+            return pSample == null ? null : new byte[new FileInfo(pSample).Length];
         }
 
         /*
@@ -234,10 +247,10 @@ namespace Terrain_AutoDDS
                 RetrievedTile lTile = mRetrieved.Dequeue();
                 int lSlot = mFreeSlots.Pop();
                 heightmapTextureArray.SetPixelData(lTile.heightmap, 0, lSlot);
-                if (lTile.rgb != null && rgbTextureArray != null)
-                    rgbTextureArray.SetPixelData(lTile.rgb, 0, lSlot, DDS_HEADER_SIZE);
-                if (lTile.tag != null && tagTextureArray != null)
-                    tagTextureArray.SetPixelData(lTile.tag, 0, lSlot, DDS_HEADER_SIZE);
+                if (rgbTextureArray != null)
+                    rgbTextureArray.SetPixelData(lTile.rgb ?? mRgbNodata, 0, lSlot, DDS_HEADER_SIZE);
+                if (tagTextureArray != null)
+                    tagTextureArray.SetPixelData(lTile.tag ?? mTagNodata, 0, lSlot, DDS_HEADER_SIZE);
                 ident2texarrayMapper[lTile.ident] = lSlot;
                 nodeStreamedElevationDataDict[lTile.ident] = lTile.heightmap;
             }

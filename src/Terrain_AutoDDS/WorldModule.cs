@@ -7,6 +7,7 @@ using System.Text;
 using UnityEngine.Rendering;
 using System.Collections;
 using System.Diagnostics;
+using System.Globalization;
 using System.Runtime.InteropServices;
 
 using Debug = UnityEngine.Debug;
@@ -204,7 +205,7 @@ namespace Terrain_AutoDDS
                 camera.cullingMask = 1;
                 camera.cullingMask |= 1 << LayerMask.NameToLayer("Water");
                 camera.cullingMask |= 1 << LayerMask.NameToLayer("Terrain");
-                camera.cullingMask ^= 1 << LayerMask.NameToLayer("UI");
+                camera.cullingMask &= ~(1 << LayerMask.NameToLayer("UI"));
                 if (camera != null)
                 {
                     camera.transform.position = camera.transform.position;
@@ -610,7 +611,7 @@ namespace Terrain_AutoDDS
                 m_WinterMat.SetFloat("_WaveCenterCY", waterConfig.m_WaveCenterC.y);
             }
 
-            if (waterConfig.m_NoWave && m_SummerMat.HasProperty("_BeachWaveStart") && m_WinterMat.HasProperty("_WaveLenght"))
+            if (waterConfig.m_NoWave && m_SummerMat.HasProperty("_BeachWaveStart") && m_SummerMat.HasProperty("_WaveLenght"))
             {
                 m_SummerMat.SetFloat("_BeachWaveStart", 1f);
                 m_SummerMat.SetFloat("_WaveLenght", 0.0001f);
@@ -1659,7 +1660,7 @@ namespace Terrain_AutoDDS
                             if (line.Length == 2)
                             {
                                 float bufferFloat = 0;
-                                string caughtValue = line[1].Trim().Replace(".", ",");
+                                string caughtValue = line[1].Trim().Replace(".", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator);
                                 switch (line[0].Trim())
                                 {
                                     case "forest_scale_x":
@@ -1740,7 +1741,7 @@ namespace Terrain_AutoDDS
                             if (line.Length == 2)
                             {
                                 float bufferFloat = 0;
-                                string caughtValue = line[1].Trim().Replace(".", ",");
+                                string caughtValue = line[1].Trim().Replace(".", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator);
                                 string selfValue = line[1].Trim();
                                 switch (line[0].Trim())
                                 {
