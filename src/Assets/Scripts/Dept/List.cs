@@ -26,6 +26,8 @@ public class DptMenuListData : InfosEnum
 public class DptMenuList : MonoBehaviour, IMenu<DptMenuListStyle, DptMenuListData>, IResizable
 {
     protected List<IMenu<InfosEnum, InfosEnum>> mCurrentItems = new List<IMenu<InfosEnum, InfosEnum>>();
+    // animations d'ouverture des items, arrêtées à la fermeture
+    private List<Coroutine> mItemOpenings = new List<Coroutine>();
     private static Dictionary<string, List<IMenu<InfosEnum, InfosEnum>>> MenuItemStock = new Dictionary<string, List<IMenu<InfosEnum, InfosEnum>>>();
 
     public RectTransform RectTr { get; set; }
@@ -139,7 +141,7 @@ public class DptMenuList : MonoBehaviour, IMenu<DptMenuListStyle, DptMenuListDat
         Debug.Log("MenuList open");
         for (int i = 0; i < mCurrentItems.Count; i++)
         {
-            StartCoroutine(mCurrentItems[i].OnOpen());
+            mItemOpenings.Add(StartCoroutine(mCurrentItems[i].OnOpen()));
         }
         UIAnimation lOpenAnim = new UIAnim_ChangeAlphaGroup(RectTr, 0.3f, 1, false);
         yield return lOpenAnim.DoAnimation();
@@ -153,12 +155,13 @@ public class DptMenuList : MonoBehaviour, IMenu<DptMenuListStyle, DptMenuListDat
         {
             if (mCurrentItems[i] != null)
             {
-                StopCoroutine(mCurrentItems[i].OnOpen());
+                StopCoroutine(mItemOpenings[i]);
                 mCurrentItems[i].CurrentData = null;
                 mCurrentItems[i].RectTr.SetParent(BaseApplication.GetInstance().MenuMgr.Trash);
             }
         }
         mCurrentItems.Clear();
+        mItemOpenings.Clear();
         yield return null;
         try
         {

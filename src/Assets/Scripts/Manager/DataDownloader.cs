@@ -109,7 +109,7 @@ public class DataDownloader {
 
 			string date = DateTime.Now.ToString("yyyyMMdd");
 			string filename = date + "_data_" + i + ".json";
-			if (noError) {
+			if (www.result == UnityWebRequest.Result.Success) {
 				LoadingManager.SetInfo("Ecritures des fichiers");
 				yield return null;
 				Stopwatch lStopWatch = new Stopwatch();
@@ -127,6 +127,7 @@ public class DataDownloader {
 				               + "données " + urls[i] + " : " + www.error);
 			}
 
+			www.Dispose();
 			i++;
 
 		}
