@@ -670,7 +670,7 @@ namespace Terrain_AutoDDS
                 m_Cache = new WorldCacheManager(Config.Terrain.minmaxfilepath, Config.Terrain.mntDataPath, Config.Terrain.rgbDataPath, Config.Terrain.tagDataPath, Config.Terrain.mntNodataFilePath, Config.Terrain.rgbNodataFilePath, Config.Terrain.forestFilePath, Config.Terrain.waterFilePath, Config.Terrain.dataFilePath);
             }
 
-            TerrainBoundaries? mTerrainBoundaries;
+            TerrainBoundaries? terrainBoundaries;
 
             // NOTE: 67 is the mntSideSize of the DDS tera module
             if (m_Cache.mntSideSize == 67)
@@ -839,8 +839,8 @@ namespace Terrain_AutoDDS
             }
 
             // set the world offset
-            mTerrainBoundaries = ReadTerrainBoundariesData(Config.Terrain.boundariesFilePath);
-            SetLimits(mTerrainBoundaries);
+            terrainBoundaries = ReadTerrainBoundariesData(Config.Terrain.boundariesFilePath);
+            SetLimits(terrainBoundaries);
             StartCoroutine(m_Cache.BuildStaticData());
             return WorldModuleState.CacheInitLaunched;
         }
@@ -855,11 +855,11 @@ namespace Terrain_AutoDDS
                 this.Offset = (topLeftCorner - worldboundsSize) * -1;
 
                 // set the limits of the terrain (for the raymarching in fragment shader)
-                Vector3 un = GPSToWorld(new GPSCoords(tBounds.Value.xmin, tBounds.Value.ymin));
-                Vector3 deux = GPSToWorld(new GPSCoords(tBounds.Value.xmax, tBounds.Value.ymax));
-                Vector4 otoqVector4 = new Vector4(un.x, deux.x, un.z, deux.z);
-                m_SummerMat.SetVector("_Limits", otoqVector4);
-                m_WinterMat.SetVector("_Limits", otoqVector4);
+                Vector3 minCorner = GPSToWorld(new GPSCoords(tBounds.Value.xmin, tBounds.Value.ymin));
+                Vector3 maxCorner = GPSToWorld(new GPSCoords(tBounds.Value.xmax, tBounds.Value.ymax));
+                Vector4 limits = new Vector4(minCorner.x, maxCorner.x, minCorner.z, maxCorner.z);
+                m_SummerMat.SetVector("_Limits", limits);
+                m_WinterMat.SetVector("_Limits", limits);
             }
             else
             {
@@ -1004,11 +1004,11 @@ namespace Terrain_AutoDDS
                 propBlock.Clear();
 
                 Bounds bounds = Qt.GetAABB(nodes[tilesIndex]);
-                int trueLodLol = Qt.GetLevel(nodes[tilesIndex]);
+                int trueLod = Qt.GetLevel(nodes[tilesIndex]);
                 if (tiles.Count <= tilesIndex)
                 {
 					tiles.Add(Instantiate(patch, bounds.center, Quaternion.identity));
-					tiles[tilesIndex].layer = 8; // Water layer
+					tiles[tilesIndex].layer = 8; // Terrain layer
 					tiles[tilesIndex].transform.SetParent(this.transform);
 
                     if(isWinter)
@@ -1025,7 +1025,7 @@ namespace Terrain_AutoDDS
                 tiles[tilesIndex].transform.position = bounds.center;
                 tiles[tilesIndex].transform.localScale = new Vector3(bounds.size.x * 0.1f, 1.0f, bounds.size.z * 0.1f);
 
-                propBlock.SetFloat("_TrueLOD", trueLodLol);
+                propBlock.SetFloat("_TrueLOD", trueLod);
 
                 tiles[tilesIndex].name = nodes[tilesIndex];
 
@@ -1578,7 +1578,7 @@ namespace Terrain_AutoDDS
 
             for (int index = 0; index < hits.Length; index++)
             {
-                if (hits[index].transform.gameObject.layer == 8)//This is a hardcoded number, Water Layer
+                if (hits[index].transform.gameObject.layer == 8)//This is a hardcoded number, Terrain Layer
                 {
                     if (selectionEntryDummy != null)
                     {
