@@ -244,7 +244,7 @@ namespace Terrain_AutoDDS
                 using (StreamReader reader = new StreamReader(fpath))
                 {
                     // reading each line of the boundariesData file
-                    string[] content = reader.ReadToEnd().Split((char)10);
+                    string[] content = reader.ReadToEnd().Split('\n');
                     for (int i = 0; i < content.Length; i++)
                     {
                         string[] s = content[i].Trim().Split('=');
@@ -432,7 +432,7 @@ namespace Terrain_AutoDDS
 
                 default:
                     break;
-            };
+            }
 
             if (Input.GetKeyUp(KeyCode.T))
                 debugMode = !debugMode;
@@ -980,12 +980,12 @@ namespace Terrain_AutoDDS
                 NodeStaticData data = m_Cache.nodeStaticDataDict[nodeIdent];
                 if (data.heightmapExistsOnDisk)
                 {
-                    center = tile.transform.InverseTransformPoint(tile.transform.position + new Vector3(0, ((float)data.maxAltitude / 128.0f + (float)data.minAltitude / 128.0f) / 2.0f, 0));
-                    size = new Vector3(size.x, ((float)data.maxAltitude / 128.0f - (float)data.minAltitude / 128.0f), size.z);
+                    center = tile.transform.InverseTransformPoint(tile.transform.position + new Vector3(0, (data.maxAltitude / 128.0f + data.minAltitude / 128.0f) / 2.0f, 0));
+                    size = new Vector3(size.x, data.maxAltitude / 128.0f - data.minAltitude / 128.0f, size.z);
                     if (size.x < 0 || size.y < 0 || size.z < 0)
                     {
                         size = Vector3.zero;
-                        Debug.LogError("Error : bad minmax values for : " + nodeIdent + " (" + (data.minAltitude).ToString() + ", " + (data.maxAltitude).ToString() + "). Setting bounds to zero");
+                        Debug.LogError("Error : bad minmax values for : " + nodeIdent + " (" + data.minAltitude + ", " + data.maxAltitude + "). Setting bounds to zero");
                     }
                     if (data.maxAltitude == -1000)
                         size += Vector3.up * 20;
@@ -1047,12 +1047,12 @@ namespace Terrain_AutoDDS
                 if (m_Cache.ident2texarrayMapper.ContainsKey(nodes[tilesIndex]))
                 {
                     // this mapper has to lead to a texture array index is any loaded textures and the sea other wise
-                    propBlock.SetFloat("_TexArrayIdx", (float)m_Cache.ident2texarrayMapper[nodes[tilesIndex]]);
+                    propBlock.SetFloat("_TexArrayIdx", m_Cache.ident2texarrayMapper[nodes[tilesIndex]]);
                 }
                 else
                 {
                     // this mapper has to lead to a texture array index is any loaded textures and the sea other wise
-                    propBlock.SetFloat("_TexArrayIdx", (float)0);
+                    propBlock.SetFloat("_TexArrayIdx", 0f);
                 }
 
                 displayedTilesNb++;
@@ -1073,7 +1073,7 @@ namespace Terrain_AutoDDS
         {
             float heightPatch = -1000f;
             if (m_Cache.nodeStaticDataDict.ContainsKey(node))
-                heightPatch = (float)(m_Cache.nodeStaticDataDict[node].maxAltitude / 128.0f);
+                heightPatch = m_Cache.nodeStaticDataDict[node].maxAltitude / 128.0f;
             Vector3 current = viewPos - Vector3.up * heightPatch;
             return Qt.SqrDistance(node, current);
         }
@@ -1136,7 +1136,7 @@ namespace Terrain_AutoDDS
 
         public TileNameAndUV GetFinestTileNameAndUVUnder(Vector3 pos) {
             const float finestLodTileSide = 10000f / 4096; //based on the fact that the terrain is 5x5km and lod goes from 0 to 12
-            StringBuilder tileName = new System.Text.StringBuilder("000000000000", 12);
+            StringBuilder tileName = new StringBuilder("000000000000", 12);
 
             float x = pos.x;
             float z = pos.z;
@@ -1264,12 +1264,12 @@ namespace Terrain_AutoDDS
                 if (m_Cache.mntSideSize == 67)
                 {
                     int index = ((int)(64 - uvCoords.y * 64 + 1) * 67 + (int)(uvCoords.x * 64 + 1));
-                    altitude = (float)((BitConverter.ToUInt16(elevationTexture, index * 2)) / 6f - 1000f) / 128.0f;
+                    altitude = (BitConverter.ToUInt16(elevationTexture, index * 2) / 6f - 1000f) / 128.0f;
                 }
                 else
                 {
                     int index = (int)(64 - uvCoords.y * 64) * 65 + (int)(uvCoords.x * 64);
-                    altitude = (float)((BitConverter.ToUInt16(elevationTexture, index * 2)) - 1000) / 128.0f;
+                    altitude = (BitConverter.ToUInt16(elevationTexture, index * 2) - 1000) / 128.0f;
                 }
                 return pos.y - altitude;
             }
@@ -1302,12 +1302,12 @@ namespace Terrain_AutoDDS
                 if (m_Cache.mntSideSize == 67)
                 {
                     int index = ((int)(64 - uvCoords.y * 64 + 1) * 67 + (int)(uvCoords.x * 64 + 1));
-                    altitude = (float)((float)((BitConverter.ToUInt16(elevationTexture, index * 2)) / 6f - 1000f) / 128.0f);
+                    altitude = (BitConverter.ToUInt16(elevationTexture, index * 2) / 6f - 1000f) / 128.0f;
                 }
                 else
                 {
                     int index = (int)(64 - uvCoords.y * 64) * 65 + (int)(uvCoords.x * 64);
-                    altitude = (float)((float)((BitConverter.ToUInt16(elevationTexture, index * 2)) - 1000) / 128.0f);
+                    altitude = (BitConverter.ToUInt16(elevationTexture, index * 2) - 1000) / 128.0f;
                 }
 
                 if(altitude < 0)
@@ -1354,9 +1354,9 @@ namespace Terrain_AutoDDS
                 {
                     // Getting the elevation texture and infering altitude
                     if (m_Cache.mntSideSize == 67)
-                        ret[i] = new Vector3(pos[i].x, (float)((float)((BitConverter.ToUInt16(nodeStaticElevDataArray[tileNodeIdent], index * 2)) / 6f - 1000f) / 128.0f), pos[i].z);
+                        ret[i] = new Vector3(pos[i].x, (BitConverter.ToUInt16(nodeStaticElevDataArray[tileNodeIdent], index * 2) / 6f - 1000f) / 128.0f, pos[i].z);
                     else 
-                        ret[i] = new Vector3(pos[i].x, (float)((float)((BitConverter.ToUInt16(nodeStaticElevDataArray[tileNodeIdent], index * 2)) - 1000) / 128.0f), pos[i].z);
+                        ret[i] = new Vector3(pos[i].x, (BitConverter.ToUInt16(nodeStaticElevDataArray[tileNodeIdent], index * 2) - 1000) / 128.0f, pos[i].z);
                     if (ret[i].y < 0) ret[i] = new Vector3(ret[i].x, 0, ret[i].z);
                 }
                 else if (m_Cache.nodeStaticDataDict.ContainsKey(tileNodeIdent) && m_Cache.nodeStaticDataDict[tileNodeIdent].heightmapExistsOnDisk)
@@ -1366,9 +1366,9 @@ namespace Terrain_AutoDDS
                     // Getting the elevation texture and infering altitude
 
                     if (m_Cache.mntSideSize == 67)
-                        ret[i] = new Vector3(pos[i].x, (float)((float)((BitConverter.ToUInt16(nodeStaticElevDataArray[tileNodeIdent], index * 2)) / 6f - 1000f) / 128.0f), pos[i].z);
+                        ret[i] = new Vector3(pos[i].x, (BitConverter.ToUInt16(nodeStaticElevDataArray[tileNodeIdent], index * 2) / 6f - 1000f) / 128.0f, pos[i].z);
                     else
-                        ret[i] = new Vector3(pos[i].x, (float)((float)((BitConverter.ToUInt16(nodeStaticElevDataArray[tileNodeIdent], index * 2)) - 1000) / 128.0f), pos[i].z);
+                        ret[i] = new Vector3(pos[i].x, (BitConverter.ToUInt16(nodeStaticElevDataArray[tileNodeIdent], index * 2) - 1000) / 128.0f, pos[i].z);
 
                     if (ret[i].y < 0)
                         ret[i] = new Vector3(ret[i].x, 0, ret[i].z);
@@ -1405,9 +1405,9 @@ namespace Terrain_AutoDDS
 
                 // Getting the elevation texture and infering altitude
                 if (m_Cache.mntSideSize == 67)
-                    ret = new Vector3(pos.x, (float)((float)((BitConverter.ToUInt16(File.ReadAllBytes(fullElevPath), index * 2)) / 6f - 1000f) / 128.0f), pos.z);
+                    ret = new Vector3(pos.x, (BitConverter.ToUInt16(File.ReadAllBytes(fullElevPath), index * 2) / 6f - 1000f) / 128.0f, pos.z);
                 else 
-                    ret = new Vector3(pos.x, (float)((float)((BitConverter.ToUInt16(File.ReadAllBytes(fullElevPath), index * 2)) - 1000) / 128.0f), pos.z);
+                    ret = new Vector3(pos.x, (BitConverter.ToUInt16(File.ReadAllBytes(fullElevPath), index * 2) - 1000) / 128.0f, pos.z);
 
                 if (ret.y < 0)
                     ret = new Vector3(ret.x, 0, ret.z);
@@ -1612,9 +1612,7 @@ namespace Terrain_AutoDDS
 
             if (raymarchedResult.tileGameObject != null)
             {
-                Vector3 point = raymarchedResult.point;
-
-                raymarchedCollision.position = point;
+                raymarchedCollision.position = raymarchedResult.point;
               
                 collisionPoint = raymarchedResult.point;
                 tile = raymarchedResult.tileGameObject;
@@ -1653,7 +1651,7 @@ namespace Terrain_AutoDDS
                     using (StreamReader reader = new StreamReader(fpath))
                     {
                         // reading each line of the configuration file
-                        string[] content = reader.ReadToEnd().Split((char)10);
+                        string[] content = reader.ReadToEnd().Split('\n');
                         for (int i = 0; i < content.Length; i++)
                         {
                             string[] line = content[i].Trim().Split('=');
@@ -1734,7 +1732,7 @@ namespace Terrain_AutoDDS
                     using (StreamReader reader = new StreamReader(fpath))
                     {
                         // reading each line of the configuration file
-                        string[] content = reader.ReadToEnd().Split((char)10);
+                        string[] content = reader.ReadToEnd().Split('\n');
                         for (int i = 0; i < content.Length; i++)
                         {
                             string[] line = content[i].Trim().Split('=');
