@@ -217,8 +217,7 @@ public static class Config {
             {
                 float value = Config.GetValue(
                   ConfigInfos.camera_povDistance).AsFloat;
-                return value * BaseApplication.GetInstance().CoordSystem.Scale
-                  ;
+                return value * BaseApplication.GetInstance().CoordSystem.Scale;
             }
         }
 
@@ -265,9 +264,7 @@ public static class Config {
                 Vector3 result = Vector3.zero;
                 if (Config.ContainsKey(ConfigInfos.camera_rotation.Value))
                 {
-                    result = Utils.Str2Vec3(( string ) Config
-                      .GetValue(
-                        ConfigInfos.camera_rotation));
+                    result = Utils.Str2Vec3(Config.GetValue(ConfigInfos.camera_rotation));
                 }
                 if (result == Vector3.zero)
                 {
@@ -365,8 +362,7 @@ public static class Config {
         {
             get
             {
-                Vector2 vec = Utils.Str2Vec2(( string ) Config.GetValue(
-                  ConfigInfos.screenResolution));
+                Vector2 vec = Utils.Str2Vec2(Config.GetValue(ConfigInfos.screenResolution));
                 return new Vector2Int(( int ) vec.x, ( int ) vec.y);
             }
         }
