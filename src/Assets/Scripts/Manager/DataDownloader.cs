@@ -99,7 +99,7 @@ public class DataDownloader {
 			while (!waiter.isDone) //test for progress but waitfor
 			{
 				LoadingManager.SetInfo("Téléchargements des données ("
-				                       + (waiter.progress).ToString("00%")
+				                       + waiter.progress.ToString("00%")
 				                       + ")");
 
 				yield return null;
@@ -118,8 +118,7 @@ public class DataDownloader {
 					, www.downloadHandler.text);
 				lStopWatch.Stop();
 				Debug.Log("Ecritures des fichiers : "
-				                  + (( UInt64 )(lStopWatch.ElapsedMilliseconds))
-				                  .ToString()
+				                  + lStopWatch.ElapsedMilliseconds
 				                  + "ms");
 				yield return null;
 			} else {
