@@ -81,7 +81,7 @@ public class DptFirstMenuSelection : MonoBehaviour, IMenu<DptFirstMenuSelectionS
         }
         else if(datas.Count == 3)
         {
-            gridParams = new GridUtils.GridParameters(new Vector2((266), 350), new Vector2(30,10), 3, new Vector4(70, -75, 70, 0));
+            gridParams = new GridUtils.GridParameters(new Vector2(266, 350), new Vector2(30,10), 3, new Vector4(70, -75, 70, 0));
         }
         else if(datas.Count == 4)
         {
